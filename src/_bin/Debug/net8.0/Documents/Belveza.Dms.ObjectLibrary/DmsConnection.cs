@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using System.Drawing;
 using System.Diagnostics.CodeAnalysis;
@@ -112,7 +113,7 @@ namespace Belveza.DMS.ObjectLibrary
 				} 
 				else
 				{
-					dmsRequest.SetHeader("DMSMethod", transferMethod);
+					dmsRequest.SetHeader("DMSMethod", "CheckIn");
 				}
 
 				dmsRequest.SetHeader("DMSEncoding", "utf-8");
@@ -636,7 +637,7 @@ namespace Belveza.DMS.ObjectLibrary
 
 		public string[] GetStorageNames()
 		{
-			return null;
+			return GetArchiveNames("", true).Select(arcName => arcName.Storage).Distinct().ToArray();
 		}
 
 		public DmsArchiveName[] GetArchiveNames()
@@ -646,7 +647,7 @@ namespace Belveza.DMS.ObjectLibrary
 
 		public DmsArchiveName[] GetArchiveNames(string storageName)
 		{
-			return GetArchiveNames("", false);
+			return GetArchiveNames(storageName, false);
 		}
 
 		public DmsArchiveName[] GetArchiveNames(string storageName, bool globalView)
@@ -655,6 +656,7 @@ namespace Belveza.DMS.ObjectLibrary
 			DmsRequest dmsRequest = new DmsRequest(this);
 			dmsRequest.SetHeader("DMSMethod", "GetArchiveList");
 			dmsRequest.SetHeader("DMSGlobalView", globalView ? "1" : "0");
+			dmsRequest.SetHeader("DMSStorageName", storageName);
 			if (dmsRequest.Execute())
 			{
 				DmsResponse dmsResponse = dmsRequest.GetResponse();

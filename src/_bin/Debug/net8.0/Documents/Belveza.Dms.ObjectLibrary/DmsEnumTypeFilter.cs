@@ -1,0 +1,9 @@
+namespace Belveza.DMS.ObjectLibrary
+{
+	public enum DmsEnumTypeFilter
+	{
+		All,
+		Documents,
+		Elements
+	}
+}

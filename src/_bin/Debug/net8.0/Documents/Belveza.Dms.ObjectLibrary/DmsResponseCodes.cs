@@ -1,0 +1,11 @@
+namespace Belveza.DMS.ObjectLibrary
+{
+	public enum DmsResponseCodes
+	{
+		NoError = 0,
+		AccessDenied,
+		NotFound,
+		InvalidRequest,
+		Exception
+	}
+}

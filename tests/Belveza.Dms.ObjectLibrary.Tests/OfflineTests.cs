@@ -1,0 +1,34 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using Belveza.DMS.ObjectLibrary;
+using Xunit;
+
+namespace Belveza.Dms.ObjectLibrary.Tests
+{
+	public class OfflineTests
+	{
+		[Fact]
+		public void AddWordIdKeepsEachIdOnce()
+		{
+			DocInfo docInfo = new DocInfo();
+			docInfo.AddWordId(7);
+			docInfo.AddWordId(3);
+			docInfo.AddWordId(7);
+			Assert.Equal(new[] { 7, 3 }, docInfo.WordIDs);
+		}
+
+		[Fact]
+		public void LogonWithoutServerAnswersExceptionOrThrows()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			DmsConnection connection = new DmsConnection("127.0.0.1", port, "Main");
+			Assert.Equal(DmsResponseCodes.Exception, connection.LogonUser("admin", "secret"));
+			connection.ThrowExceptions = true;
+			Assert.ThrowsAny<Exception>(() => connection.LogonUser("admin", "secret"));
+		}
+	}
+}
