@@ -1,6 +1,4 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using Belveza.DMS.ObjectLibrary;
 using Xunit;
 
@@ -21,11 +19,7 @@ namespace Belveza.Dms.ObjectLibrary.Tests
 		[Fact]
 		public void LogonWithoutServerAnswersExceptionOrThrows()
 		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			DmsConnection connection = new DmsConnection("127.0.0.1", port, "Main");
+			DmsConnection connection = new DmsConnection("localhost", ServerFixture.FreePort(), "Main");
 			Assert.Equal(DmsResponseCodes.Exception, connection.LogonUser("admin", "secret"));
 			connection.ThrowExceptions = true;
 			Assert.ThrowsAny<Exception>(() => connection.LogonUser("admin", "secret"));
