@@ -104,6 +104,7 @@ namespace DmsServer
 					if (user == null || user["password"].InnerText != header("DMSPassword"))
 						throw new Refusal(AccessDenied, "Wrong user name or password");
 					answer["SessionID"] = Guid.NewGuid().ToString();
+					answer["UserID"] = user["userid"].InnerText;
 					m_sessions.Add(answer["SessionID"]);
 					break;
 				case "GetArchiveList":

@@ -39,6 +39,9 @@ namespace Belveza.Dms.ObjectLibrary.Tests
 			Assert.Equal(0, connection.CreateStructure("Refused"));
 			Assert.Equal(DmsResponseCodes.AccessDenied, connection.LogonUser("admin", "wrong"));
 			Assert.Equal(0, connection.CreateStructure("Refused"));
+			int userID = 0;
+			Assert.Equal(DmsResponseCodes.NoError, connection.LogonUser("clerk", "letmein", ref userID));
+			Assert.Equal(2, userID);
 		}
 
 		[Fact]

@@ -694,7 +694,10 @@ namespace Belveza.DMS.ObjectLibrary
 			{
 				DmsResponse dmsResponse = dmsRequest.GetResponse();
 				if (dmsResponse.Code == DmsResponseCodes.NoError)
+				{
 					m_sessionID = dmsResponse["SessionID"];
+					userID = Convert.ToInt32(dmsResponse["UserID"]);
+				}
 				retVal = dmsResponse.Code;
 			}
 
