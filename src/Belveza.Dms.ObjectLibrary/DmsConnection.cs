@@ -149,7 +149,7 @@ namespace Belveza.DMS.ObjectLibrary
 
 		public bool DeleteObject(int objectid)
 		{
-			bool flag = false;
+			bool retVal = false;
 			DmsRequest dmsRequest = new DmsRequest(this);
 			dmsRequest.SetHeader("DMSArcName", m_arcname);
 			dmsRequest.SetHeader("DMSMethod", "DeleteObject");
@@ -158,9 +158,9 @@ namespace Belveza.DMS.ObjectLibrary
 			{
 				DmsResponse dmsResponse = dmsRequest.GetResponse();
 				if (dmsResponse.Code == DmsResponseCodes.NoError)
-					flag = true;
+					retVal = true;
 			}
-			return flag;
+			return retVal;
 		}
 
 		public DmsObjectTable EnumChildren(int parentid)
@@ -250,7 +250,7 @@ namespace Belveza.DMS.ObjectLibrary
 		public string GetArcPath(int objectid)
 		{
 			DmsRequest dmsRequest = new DmsRequest(this);
-			string text = "";
+			string arcPath = "";
 			dmsRequest.SetHeader("DMSArcName", m_arcname);
 			dmsRequest.SetHeader("DMSMethod", "GetArcPath");
 			dmsRequest.SetHeader("DMSObjectID", objectid);
@@ -260,16 +260,16 @@ namespace Belveza.DMS.ObjectLibrary
 				DmsResponse dmsResponse = dmsRequest.GetResponse();
 				if (dmsResponse.Code == DmsResponseCodes.NoError)
 				{
-					string text2 = dmsResponse["ArcPath"];
-					string text3 = dmsResponse["Delimiter"];
-					string[] array = text2.Split(new string[]
+					string serverPath = dmsResponse["ArcPath"];
+					string serverDelimiter = dmsResponse["Delimiter"];
+					string[] pathElements = serverPath.Split(new string[]
 					{
-						text3
+						serverDelimiter
 					}, StringSplitOptions.None);
-					text = string.Join(DmsGlobal.Delimiter, array);
+					arcPath = string.Join(DmsGlobal.Delimiter, pathElements);
 				}
 			}
-			return text;
+			return arcPath;
 		}
 
 		public string GetDocument(int objectid, int documentid)
@@ -517,45 +517,45 @@ namespace Belveza.DMS.ObjectLibrary
 				DmsResponse response = request.GetResponse();
 				if (response.Code == DmsResponseCodes.NoError)
 				{
-					XmlNode xmlNode = response.GetDataNode().SelectSingleNode("userinfo");
+					XmlNode userNode = response.GetDataNode().SelectSingleNode("userinfo");
 					retVal = new DmsUser();
-					foreach (XmlNode xmlNode2 in xmlNode.ChildNodes)
+					foreach (XmlNode childNode in userNode.ChildNodes)
 					{
-						switch (xmlNode2.Name)
+						switch (childNode.Name)
 						{
 							case "accounttype":
-								retVal.AccountType = Convert.ToInt32(xmlNode2.InnerText);
+								retVal.AccountType = Convert.ToInt32(childNode.InnerText);
 								break;
 							case "email":
-								retVal.Email = xmlNode2.InnerText;
+								retVal.Email = childNode.InnerText;
 								break;
 							case "ntname":
-								retVal.NTName = xmlNode2.InnerText;
+								retVal.NTName = childNode.InnerText;
 								break;
 							case "password":
-								retVal.Password = xmlNode2.InnerText;
+								retVal.Password = childNode.InnerText;
 								break;
 							case "userid":
-								retVal.UserID = Convert.ToInt32(xmlNode2.InnerText);
+								retVal.UserID = Convert.ToInt32(childNode.InnerText);
 								break;
 							case "username":
-								retVal.UserName = xmlNode2.InnerText;
+								retVal.UserName = childNode.InnerText;
 								break;
 						}
 					}
-					XmlNode xmlNode3 = xmlNode.SelectSingleNode("properties");
-					foreach (XmlNode xmlNode4 in xmlNode3.ChildNodes)
+					XmlNode propertiesNode = userNode.SelectSingleNode("properties");
+					foreach (XmlNode propertyNode in propertiesNode.ChildNodes)
 					{
-						retVal.Properties.Add(xmlNode4.InnerText);
+						retVal.Properties.Add(propertyNode.InnerText);
 					}
 
-					XmlNode xmlNode5 = xmlNode.SelectSingleNode("memberof");
-					foreach (XmlNode xmlNode6 in xmlNode5.ChildNodes)
+					XmlNode memberOfNode = userNode.SelectSingleNode("memberof");
+					foreach (XmlNode groupNode in memberOfNode.ChildNodes)
 					{
 						DmsGroupMembership dmsGroupMembership = new DmsGroupMembership();
-						dmsGroupMembership.GroupID = Convert.ToInt32(xmlNode6.SelectSingleNode("groupid").InnerText);
-						dmsGroupMembership.GroupName = xmlNode6.SelectSingleNode("groupname").InnerText;
-						dmsGroupMembership.Rights = Convert.ToInt32(xmlNode6.SelectSingleNode("rights").InnerText);
+						dmsGroupMembership.GroupID = Convert.ToInt32(groupNode.SelectSingleNode("groupid").InnerText);
+						dmsGroupMembership.GroupName = groupNode.SelectSingleNode("groupname").InnerText;
+						dmsGroupMembership.Rights = Convert.ToInt32(groupNode.SelectSingleNode("rights").InnerText);
 						retVal.Groups.Add(dmsGroupMembership);
 					} 
 
@@ -663,12 +663,12 @@ namespace Belveza.DMS.ObjectLibrary
 				XmlNode dataNode = dmsResponse.GetDataNode("arclist");
 				if (dataNode != null)
 				{
-					foreach (XmlNode xmlNode in dataNode.ChildNodes)
+					foreach (XmlNode archiveNode in dataNode.ChildNodes)
 					{
-						string innerText = xmlNode.SelectSingleNode("name").InnerText;
-						string innerText2 = xmlNode.SelectSingleNode("storage").InnerText;
-						string innerText3 = xmlNode.SelectSingleNode("isonline").InnerText;
-						list.Add(new DmsArchiveName(innerText, innerText2, innerText3 == "1"));
+						string name = archiveNode.SelectSingleNode("name").InnerText;
+						string storage = archiveNode.SelectSingleNode("storage").InnerText;
+						string isOnline = archiveNode.SelectSingleNode("isonline").InnerText;
+						list.Add(new DmsArchiveName(name, storage, isOnline == "1"));
 					}
 				}
 			}
