@@ -25,7 +25,7 @@ namespace Belveza.DMS.ObjectLibrary
 
 		private string m_cachepath = "";
 		private DmsArchiveName m_arcname = null;
-		private string m_delimiter = char.ConvertFromUtf32(0xbf).ToString();
+		private string m_delimiter = DmsGlobal.Delimiter;
 		private string m_hostname = "localhost";
 		private int m_port = 9090;
 		private string m_sessionID = "";
